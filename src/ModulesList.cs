@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+
+namespace Reporter
+{
+    public class ModulesList : ComponentsList<Module>
+    {
+        public Boolean CollectInformation()
+        {
+            foreach (Module module in Components)
+                module.CollectInformation();
+            return true;
+        }
+
+        /// <summary>
+        /// Hides the base Add(T). Only the name is set here; other details are filled in later by
+        /// CollectInformation.
+        /// </summary>
+        public void Add(String name)
+        {
+            Module module = new Module();            
+            module.Name = name;
+            Components.Add(module);            
+        }
+
+        /// <summary>
+        /// Matches on FileInformation.FullName, not on the Name given to Add. Only the first match
+        /// is removed.
+        /// </summary>
+        public void Remove(String name)
+        {
+            foreach (Module module in Components)
+                if (name == module.FileInformation.FullName)
+                {
+                    Components.Remove(module);
+                    break;
+                }
+        }
+    }
+}
