@@ -286,8 +286,8 @@ namespace Reporter
                 // open device
 
                 UInt32 deviceHandle = 0;
-                // A device that fails to open gets "?" for GUID and firmware but is never added to
-                // devices. Only opened devices reach the list.
+                // A device that fails to open gets "?" for GUID and firmware; every device is added
+                // to devices, opened or not.
                 result = devOpen(dn, ref deviceHandle);
                 if (0 != result)
                 {
@@ -329,8 +329,8 @@ namespace Reporter
                     // close device
                     
                     result = devClose(deviceHandle);
-                    devices.Add(device);
                 }                
+                devices.Add(device);
             }
 
             return true;

@@ -46,8 +46,8 @@ namespace Reporter
         }
 
         /// <summary>
-        /// Returns the version block followed by length and last write time; when collection failed
-        /// it returns a fixed not-collected message instead.
+        /// Returns the version block followed by length and creation time; when collection failed it
+        /// returns a fixed not-collected message instead.
         /// </summary>
         public string Details
         {
@@ -64,8 +64,7 @@ namespace Reporter
 
                     if (FileInformation != null)
                     {
-                        // The label says CreationTime but the value shown is LastWriteTime.
-                        details += "Length:    " + FileInformation.Length + " bytes" + "\r\nCreationTime:    " + FileInformation.LastWriteTime;
+                        details += "Length:    " + FileInformation.Length + " bytes" + "\r\nCreationTime:    " + FileInformation.CreationTime;
                     }
                 }
                 else

@@ -24,13 +24,13 @@ namespace Reporter
         }
 
         /// <summary>
-        /// Matches on FileInformation.FullName, not on the Name given to Add. Only the first match
-        /// is removed.
+        /// Matches on the Name given to Add, so a module can be removed before it is collected. Only
+        /// the first match is removed.
         /// </summary>
         public void Remove(String name)
         {
             foreach (Module module in Components)
-                if (name == module.FileInformation.FullName)
+                if (name == module.Name)
                 {
                     Components.Remove(module);
                     break;

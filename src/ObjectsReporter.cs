@@ -82,15 +82,15 @@ namespace Reporter
         }
 
         /// <summary>
-        /// Frameworks is not collected here, although Clear resets it. The bool results of the
-        /// collectors are ignored, so failures are seen only through each collector's own state,
-        /// such as DiScoInfo.Details.
+        /// The bool results of the collectors are ignored, so failures are seen only through each
+        /// collector's own state, such as DiScoInfo.Details.
         /// </summary>
         public void CollectInformation()
         {
             Modules.CollectInformation();
             COMObjects.CollectInformation();
             OSInfo.CollectInformation();
+            Frameworks.CollectInformation();
             ProcessorInfo.CollectInformation();
             DiScoInfo.CollectInformation();
         }
