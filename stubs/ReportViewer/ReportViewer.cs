@@ -70,7 +70,7 @@ namespace Microsoft.Reporting.WinForms
                 }
 
                 text.AppendLine(String.Format("[{0}]", name));
-                foreach (object item in (source.Value as IEnumerable) ?? new object[] { source.Value })
+                foreach (object item in (IEnumerable) source.Value)
                 {
                     foreach (XElement field in dataSet.Descendants(ns + "Field"))
                     {
