@@ -96,7 +96,7 @@ namespace Reporter
                         {
                             // Reads the default value of InprocServer32, which holds the path of
                             // the server module.
-                            object moduleName = rootKey.OpenSubKey("InprocServer32").GetValue("");
+                            object moduleName = inprocKey.GetValue("");
                             inprocKey.Close();
                             ExecutableModule.Name = moduleName.ToString();
                             ExecutableModule.CollectInformation();
@@ -105,6 +105,7 @@ namespace Reporter
                     }
                     catch (Exception)
                     {
+                        rootKey.Close();
                         return false;
                     }
 

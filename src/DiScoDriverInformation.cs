@@ -245,7 +245,8 @@ namespace Reporter
             // on its own.
             for (UInt32 dn = 0; dn < numbers; dn++)
             {
-                StringBuilder sb = new StringBuilder();
+                // The driver writes up to 256 characters, with the ending zero, into the buffer.
+                StringBuilder sb = new StringBuilder(256);
                 DiScoDevice device = new DiScoDevice();
                 
                 // product name
@@ -275,9 +276,8 @@ namespace Reporter
                         caption = "Ключ MMKey";
                     else
                         caption = "Неопознанное устройство";
-                    // A leading '~' marks a device in firmware-update mode. An empty product
-                    // string would throw here, because index 0 is read without a length check.
-                    if (('~' != sb.ToString()[0]))
+                    // A leading '~' marks a device in firmware-update mode.
+                    if (!sb.ToString().StartsWith("~"))
                         device.Name = String.Format("{0} ({1})", caption, sb);
                     else
                         device.Name = String.Format("{0} в режиме обновления прошивки ({1})", caption, sb);                    

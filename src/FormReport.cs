@@ -100,10 +100,17 @@ namespace Reporter
 
         /// <summary>
         /// Runs on the UI thread after DoWork ends, so the collected data is complete before any
-        /// data source is bound.
+        /// data source is bound. If DoWork failed, the labels show the error and no report is built.
         /// </summary>
         private void backgroundWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
+            if (null != e.Error)
+            {
+                label1.Text = "Сбой при сборе информации о системе";
+                label2.Text = e.Error.Message;
+                return;
+            }
+
             label1.Visible = false;
             label2.Visible = false;
             

@@ -67,6 +67,7 @@ namespace Reporter
                 if (wmiFramework["Description"] != null) { frameworkInfo.Description = wmiFramework["Description"].ToString(); }
                 if (wmiFramework["Version"] != null) { frameworkInfo.Version = wmiFramework["Version"].ToString(); }
                 if (wmiFramework["Vendor"] != null) { frameworkInfo.Vendor = wmiFramework["Vendor"].ToString(); }
+                wmiFramework.Dispose();
 
                 // Frameworks is only null if a subclass replaces the protected list.
                 if (Frameworks != null)
@@ -74,6 +75,8 @@ namespace Reporter
                     Frameworks.Add(frameworkInfo);
                 }
             }
+            wmiFrameworksCollection.Dispose();
+            wmiFrameworks.Dispose();
             return true;
         }
 

@@ -103,7 +103,10 @@ namespace Reporter
                 }
 
                 if (wmiObj["Version"] != null) { Version = wmiObj["Version"].ToString(); }
+                wmiObj.Dispose();
             }
+            wmiOSCollection.Dispose();
+            wmiOS.Dispose();
 
             return true;
         }

@@ -61,7 +61,10 @@ namespace Reporter
 
                 if (wmiObj["SocketDesignation"] != null) { SocketDesignation = wmiObj["SocketDesignation"].ToString(); }
                 if (wmiObj["Status"] != null) { Status = wmiObj["Status"].ToString(); }
+                wmiObj.Dispose();
             }
+            wmiProcCollection.Dispose();
+            wmiProc.Dispose();
 
             return true;
         }

@@ -10,7 +10,7 @@ namespace Reporter.Tests
         public void ListsEveryAttachedDevice()
         {
             Environment.SetEnvironmentVariable("SIUSBXP_DEVICES",
-                "dsco2,00112233445566778899aabbccddeeff,2.5.14.3.21;~smusb,ffeeddccbbaa99887766554433221100,1.2.3.4.5;mmkey");
+                "dsco2,00112233445566778899aabbccddeeff,2.5.14.3.21;~smusb,ffeeddccbbaa99887766554433221100,1.2.3.4.5;mmkey-0123456789abcdef-0123456789abcdef");
             try
             {
                 DiScoDriverInformation disco = new DiScoDriverInformation();
@@ -26,7 +26,7 @@ namespace Reporter.Tests
                 Assert.Equal("ScanMasterUSB в режиме обновления прошивки (~smusb)", disco.Devices[1].Name);
                 Assert.Equal("ccddeeff-aabb-8899-7766-554433221100", disco.Devices[1].GUID);
                 Assert.Equal("1.2 (3/4/5)", disco.Devices[1].FirmwareVersion);
-                Assert.Equal("Ключ MMKey (mmkey)", disco.Devices[2].Name);
+                Assert.Equal("Ключ MMKey (mmkey-0123456789abcdef-0123456789abcdef)", disco.Devices[2].Name);
                 Assert.Equal("?", disco.Devices[2].GUID);
                 Assert.Equal("?", disco.Devices[2].FirmwareVersion);
             }

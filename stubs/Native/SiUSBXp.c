@@ -14,7 +14,7 @@
 #define SI_DEVICE_BUSY 0x01
 #define SI_DEVICE_NOT_FOUND 0xFF
 #define MAX_DEVICES 16
-#define PRODUCT_STRING_SIZE 16 /* the caller's StringBuilder has the default capacity */
+#define PRODUCT_STRING_SIZE 256 /* the longest product string the driver gives, with its ending zero */
 
 typedef struct
 {
