@@ -73,7 +73,7 @@ namespace Reporter
             this.Name = "FormReport";
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Отчет о системе";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.FormReport_Load);
             this.ResumeLayout(false);
 
         }
@@ -90,7 +90,7 @@ namespace Reporter
         /// The IsBusy check keeps a second Load from starting the worker while it is still running,
         /// which would throw.
         /// </summary>
-        private void Form1_Load(object sender, EventArgs e)
+        private void FormReport_Load(object sender, EventArgs e)
         {
             if (!backgroundWorker.IsBusy)
             {
