@@ -55,12 +55,12 @@ namespace Reporter
 
         #endregion // Imports
 
-        #region Inernal delegates
+        #region Internal delegates
 
         private DeviceRead deviceRead;
         private DeviceWrite deviceWrite;
 
-        #endregion //  Inernal delegates
+        #endregion //  Internal delegates
         
         #region Properties
 
@@ -222,14 +222,14 @@ namespace Reporter
 
             // 4. get number of devices
 
-            UInt32 numbers = 0;
-            result = numDevices(ref numbers);
-            // 0xFF is not a failure. It reports zero devices and still returns true; numbers is
+            UInt32 deviceCount = 0;
+            result = numDevices(ref deviceCount);
+            // 0xFF is not a failure. It reports zero devices and still returns true; deviceCount is
             // used as left by the call.
             switch (result)
             {
                 case 0x00:  // SI_SUCCESS                   
-                    Details = String.Format("Подключенных устройств: {0}", numbers);
+                    Details = String.Format("Подключенных устройств: {0}", deviceCount);
                     break;
 
                 case 0xFF:  // SI_DEVICE_NOT_FOUND
@@ -241,9 +241,9 @@ namespace Reporter
                     return false;
             }
 
-            // Device indices run from 0 to numbers - 1; each index is queried, opened and closed
-            // on its own.
-            for (UInt32 dn = 0; dn < numbers; dn++)
+            // Device indices run from 0 to deviceCount - 1; each index is queried, opened and
+            // closed on its own.
+            for (UInt32 dn = 0; dn < deviceCount; dn++)
             {
                 // The driver writes up to 256 characters, with the ending zero, into the buffer.
                 StringBuilder sb = new StringBuilder(256);
