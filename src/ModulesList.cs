@@ -13,8 +13,8 @@ namespace Reporter
         }
 
         /// <summary>
-        /// Hides the base Add(T). Only the name is set here; other details are filled in later by
-        /// CollectInformation.
+        /// Adds a module by its name alone, beside the base Add(T); other details are filled in
+        /// later by CollectInformation.
         /// </summary>
         public void Add(String name)
         {
